@@ -8,7 +8,7 @@ namespace Gnomic.IO {
         const string LogFolderName = "Logs";
         const int MaxNumberOfLogs = 10;
         static readonly Encoding Encoding = Encoding.UTF8;
-        static readonly string DateFormat = "yyyy-MM-dd hh:mm:ss";
+        static readonly string DateFormat = "yyyy-MM-dd HH:mm:ss";
         static readonly StringBuilder stringBuilder = new StringBuilder(1024);
 
         static bool isInitialized;
