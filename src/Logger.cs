@@ -52,12 +52,12 @@ namespace Gnomic.IO {
                 var fileNames = Directory.GetFiles(folderPath);
 
                 if (fileNames.Length > MaxNumberOfLogs) {
-                    var fileDateHash = new SortedList<DateTime, string>(fileNames.Length - MaxNumberOfLogs);
+                    var fileDateHash = new SortedList<(DateTime, string), string>(fileNames.Length - MaxNumberOfLogs);
                     foreach (var oldFileName in fileNames) {
-                        fileDateHash[Directory.GetLastWriteTime(oldFileName)] = oldFileName;
+                        fileDateHash[(Directory.GetLastWriteTime(oldFileName), oldFileName)] = oldFileName;
                     }
 
-                    // SortedList keeps write times in ascending order, so the first Count -
+                    // SortedList keeps write times, then names, in ascending order, so the first Count -
                     // MaxNumberOfLogs entries are the oldest. With 13 files, indices 0 to 2 are
                     // deleted and 10 remain.
                     for (int i = 0; i < fileDateHash.Count - MaxNumberOfLogs; i++) {

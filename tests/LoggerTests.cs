@@ -17,10 +17,11 @@ namespace Gnomic.IO.Tests {
             var logs = FreshLogsFolder();
             Directory.CreateDirectory(logs);
             var today = $"{DateTime.Today.Year}_{DateTime.Today.Month}_{DateTime.Today.Day}";
+            var now = DateTime.Now;
             for (var i = 0; i < 13; i++) {
                 var path = Path.Combine(logs, i < 2 ? $"{today}_{i + 1}.txt" : $"old{i}.txt");
                 File.WriteAllText(path, "");
-                File.SetLastWriteTime(path, DateTime.Now.AddHours(-i));
+                File.SetLastWriteTime(path, now.AddHours(-Math.Min(i, 11)));
             }
 
             Logger.Init(LogCategory.Info);
