@@ -20,7 +20,7 @@ namespace Gnomic.IO {
         public static LogOptions LogOptions;
 
 
-        private static void CheckIsInitialzed() {
+        private static void CheckIsInitialized() {
             if (!isInitialized)
                 throw new InvalidOperationException("Not initialized, call Init() before using");
         }
@@ -96,7 +96,7 @@ namespace Gnomic.IO {
         }
 
         public static void Log(LogCategory category, string type, StringBuilder sb) {
-            CheckIsInitialzed();
+            CheckIsInitialized();
 
             // The threshold compares enum values, so a category below LogCategory is dropped.
             if (category < LogCategory)
@@ -117,7 +117,7 @@ namespace Gnomic.IO {
         }
 
         public static void Log(LogCategory category, string type, string msg) {
-            CheckIsInitialzed();
+            CheckIsInitialized();
 
             if (category < LogCategory)
                 return;
