@@ -52,21 +52,21 @@ namespace Gnomic.IO {
                 var fileNames = Directory.GetFiles(folderPath);
 
                 if (fileNames.Length > MaxNumberOfLogs) {
-                    var fileDateHash = new SortedList<(DateTime, string), string>(fileNames.Length - MaxNumberOfLogs);
+                    var fileNamesByWriteTime = new SortedList<(DateTime, string), string>(fileNames.Length - MaxNumberOfLogs);
                     foreach (var oldFileName in fileNames) {
-                        fileDateHash[(Directory.GetLastWriteTime(oldFileName), oldFileName)] = oldFileName;
+                        fileNamesByWriteTime[(Directory.GetLastWriteTime(oldFileName), oldFileName)] = oldFileName;
                     }
 
                     // SortedList keeps write times, then names, in ascending order, so the first Count -
                     // MaxNumberOfLogs entries are the oldest. With 13 files, indices 0 to 2 are
                     // deleted and 10 remain.
-                    for (int i = 0; i < fileDateHash.Count - MaxNumberOfLogs; i++) {
+                    for (int i = 0; i < fileNamesByWriteTime.Count - MaxNumberOfLogs; i++) {
                         try {
-                            File.Delete(fileDateHash.Values[i]);
+                            File.Delete(fileNamesByWriteTime.Values[i]);
                         } catch (Exception ex) {
                             // This runs before folderPath points at a file, so the file write
                             // lands in the swallowed catch and only console output can show it.
-                            Log(LogCategory.Error, $"Exception deleting old log: {fileDateHash.Values[i]}, {ex.GetType().Name}: {ex.Message}");
+                            Log(LogCategory.Error, $"Exception deleting old log: {fileNamesByWriteTime.Values[i]}, {ex.GetType().Name}: {ex.Message}");
                         }
                     }
                 }
